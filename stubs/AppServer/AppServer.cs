@@ -2,9 +2,11 @@
 // Mono (`mono AppServer.exe <base address> <outbox folder>`) that hosts the contract over net.tcp at <base>KBiMaefe,
 // one instance per session (the logged-in user and the company), with its data in one in-memory SQLite database
 // shared by all sessions and its mail written as .eml files into the outbox folder.
-// It covers two gaps of Mono's WCF host: it ignores [ServiceKnownType(typeof(object[]))] on synchronous
-// operations (KnownArrays adds object[] to every operation's serializer), and its fault replies carry no
-// RelatesTo header, which the .NET client needs to match them (RelatesToInspector sets it).
+// It covers the gaps of Mono's WCF host: it ignores [ServiceKnownType(typeof(object[]))] on synchronous
+// operations (KnownArrays adds object[] to every operation's serializer); its fault replies carry no
+// RelatesTo header, which the .NET client needs to match them (RelatesToInspector sets it); and it sees an
+// operation's FaultException wrapped in a TargetInvocationException, so it replies with an internal error in
+// place of the fault's text unless IncludeExceptionDetailInFaults is set.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,6 +38,7 @@ namespace AppServer
             Run("create table salidas (programa, usuario, empresa, fecha); create table programas (codigo, ruta);"
                 + " create table rmt (id integer primary key, datos, usuario, empresa, fecha)", -1, out rows);
             var host = new ServiceHost(typeof(AppServer), new Uri(args[0]));
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             var endpoint = host.AddServiceEndpoint(typeof(IDataBridgeService), new NetTcpBinding(SecurityMode.None), "KBiMaefe");
             endpoint.Behaviors.Add(new RelatesToInspector());
             foreach (var operation in endpoint.Contract.Operations)
