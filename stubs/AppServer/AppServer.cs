@@ -97,24 +97,12 @@ namespace AppServer
 
         static object[] Columns(string provider)
         {
-            try
+            object[] rows;
+            if (Run("select name from pragma_table_info(@p0)", -1, out rows, provider) == 0)
             {
-                lock (Db)
-                {
-                    using (var command = Db.CreateCommand())
-                    {
-                        command.CommandText = "select * from " + Quote(provider) + " limit 0";
-                        using (var reader = command.ExecuteReader())
-                        {
-                            return Enumerable.Range(0, reader.FieldCount).Select(i => (object)reader.GetName(i)).ToArray();
-                        }
-                    }
-                }
+                throw new FaultException("no such table: " + provider);
             }
-            catch (SqliteException ex)
-            {
-                throw new FaultException(ex.Message);
-            }
+            return rows.Select(row => ((object[])row)[0]).ToArray();
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
