@@ -95,10 +95,9 @@ namespace KBiMaefeBD
     {
             #region AS_ApplyUpdates
         /// <summary>
-        /// Retries once after a CommunicationException or TimeoutException, with reconnect and
-        /// login first. Because the update is sent again, a call that reached the server before the
-        /// connection dropped can be applied twice. An exception from the retry leaves the method
-        /// uncaught.
+        /// After a CommunicationException or TimeoutException it reconnects and logs in again, but
+        /// the update is not sent a second time, as the server may have applied it before the
+        /// connection dropped: the error is raised as a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -117,26 +116,15 @@ namespace KBiMaefeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-                return result;
+                throw new COMException(ex.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 this.InicializaServer();
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                 
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-                return result;
+                throw new COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -594,8 +582,8 @@ namespace KBiMaefeBD
             }
         }
         /// <summary>
-        /// Retries once after reconnect and login, so a statement whose connection dropped after it
-        /// reached the server can run twice.
+        /// Reconnects and logs in again after a communication error or timeout, but does not run the
+        /// statement a second time, as it may have reached the server before the connection dropped.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -614,24 +602,15 @@ namespace KBiMaefeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 this.InicializaServer();
-
-                pData = (object[])pDataIN;
-                nResp = this.com.EjecutarSQL(pData, out pDataOutArr, out pStError);
-                pDataOUT = pDataOutArr;
-                return nResp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-
                 this.InicializaServer();
-
-                pData = (object[])pDataIN;
-                nResp = this.com.EjecutarSQL(pData, out pDataOutArr, out pStError);
-                pDataOUT = pDataOutArr;
-                return nResp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -272,7 +272,10 @@ namespace AppServer
         }
     }
 
-    /// <summary>Sets each reply's RelatesTo to the request's MessageId where Mono leaves it out (its fault replies).</summary>
+    /// <summary>
+    /// Sets each reply's RelatesTo to the request's MessageId where Mono leaves it out (its fault replies), and lets
+    /// the endpoint take messages sent to any address.
+    /// </summary>
     class RelatesToInspector : IEndpointBehavior, IDispatchMessageInspector
     {
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
@@ -291,6 +294,8 @@ namespace AppServer
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
             endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+            // Answers messages whatever address they name, such as a relay's (Mono ignores AddressFilterMode.Any).
+            endpointDispatcher.AddressFilter = new MatchAllMessageFilter();
         }
 
         public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)

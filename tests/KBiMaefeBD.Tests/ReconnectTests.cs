@@ -31,8 +31,25 @@ public class ReconnectTests
         Assert.Equal(1, com.EjecutarSQL(new object[] { "select * from salidas where usuario = 'ana'" }, out _, out _));
         server.Stop();
         server.Start();
+        Assert.Throws<COMException>(() => com.EjecutarSQL(new object[] { "select 1" }, out _, out _));
         Assert.Equal(1, com.EjecutarSQL(new object[] { "select 1" }, out object rows, out _));
         Assert.Equal(One, rows);
+    }
+
+    [Fact]
+    public void AnUpdateOrStatementWhoseReplyIsLostIsNotSentAgain()
+    {
+        using var server = new AppServerProcess();
+        using var relay = new Relay(server.Address);
+        using var com = new KBiMaefe();
+        com.Set_Appserver(relay.Address, "KBiMaefe");
+        Assert.Equal(0, com.ProgramLogin(new object[] { "ana", "secreto" }, out _, out _));
+        object owner = null!;
+        relay.DropNextReply = true;
+        Assert.Throws<COMException>(() => com.AS_ApplyUpdates("pedidos", new object[] { new object[] { 1 } }, 0, out _, ref owner));
+        relay.DropNextReply = true;
+        Assert.Throws<COMException>(() => com.EjecutarSQL(new object[] { "insert into pedidos values (2)" }, out _, out _));
+        Assert.Equal(2, com.EjecutarSQL(new object[] { "select * from pedidos" }, out _, out _));
     }
 
     [Fact]
