@@ -44,8 +44,9 @@ namespace KBiMaefeBD
         /// </summary>
         private void InicializaServer()
         {
-            // A faulted WCF channel cannot be reused, so a new one is created before logging in
-            // again; the old channel is dropped without Close or Abort.
+            // A faulted WCF channel cannot be reused, so it is aborted and a new one is created
+            // before logging in again.
+            ((IClientChannel)this.com).Abort();
             this.Set_Appserver(g_valueA, g_valueB);
             // If ProgramLogin was never called, g_data_in is null and the login goes out with a
             // null array.
