@@ -3,7 +3,7 @@ using Xunit;
 
 namespace KBiMaefeBD.Tests;
 
-/// <summary>What KBiMaefe does when the app server goes down and comes back on the same address.</summary>
+/// <summary>What KBiMaefe does when its connection to the app server drops, or the server goes down and comes back.</summary>
 public class ReconnectTests
 {
     static readonly object[] One = { new object[] { 1L } };
