@@ -19,7 +19,7 @@ namespace KBiMaefeBD
         /// method dereferences it, so Set_Appserver must run before any other call or a
         /// NullReferenceException surfaces as a COMException.
         /// </summary>
-        IDataBridgeService com;
+        IDataBridgeService channel;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Login payload kept from the last ProgramLogin call so InicializaServer can replay the
@@ -46,7 +46,7 @@ namespace KBiMaefeBD
         {
             // A faulted WCF channel cannot be reused, so it is aborted and a new one is created
             // before logging in again.
-            ((IClientChannel)this.com).Abort();
+            ((IClientChannel)this.channel).Abort();
             this.Set_Appserver(g_valueA, g_valueB);
             // If ProgramLogin was never called, g_data_in is null and the login goes out with a
             // null array.
@@ -60,7 +60,7 @@ namespace KBiMaefeBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<KBiMaefeBD.ServiceReference.IDataBridgeService>(valueA, valueB).Channel;
+            channel = new KactusDiscovery.ServiceWrapper<KBiMaefeBD.ServiceReference.IDataBridgeService>(valueA, valueB).Channel;
         }
 
         void OnChannelFaulted(Object sender, EventArgs e)
@@ -75,15 +75,15 @@ namespace KBiMaefeBD
         /// </summary>
         public void Dispose()
         {
-            if (this.com != null)
+            if (this.channel != null)
             {
-                if (((IClientChannel)this.com).State == CommunicationState.Faulted)
+                if (((IClientChannel)this.channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)this.com).Abort();
+                    ((IClientChannel)this.channel).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)this.com).Close();
+                    ((IClientChannel)this.channel).Close();
                 }
             }
         }
@@ -104,7 +104,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so the COM caller receives an empty variant
                 // rather than a null reference.
                 if (result == null)
@@ -167,7 +167,7 @@ namespace KBiMaefeBD
 
             try
             {
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                 // The server's updated parameter array is not returned; the caller's Params is
                 // always reset to an empty string.
                 Params = "";
@@ -180,14 +180,14 @@ namespace KBiMaefeBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -222,7 +222,7 @@ namespace KBiMaefeBD
 
             try
             {
-                return this.com.AS_DataRequest(ProviderName, pData);
+                return this.channel.AS_DataRequest(ProviderName, pData);
             }
             catch (FaultException ex)
             {
@@ -231,7 +231,7 @@ namespace KBiMaefeBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, pData);
+                return this.channel.AS_DataRequest(ProviderName, pData);
             }
             catch (TimeoutException ex)
             {
@@ -249,7 +249,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -258,7 +258,7 @@ namespace KBiMaefeBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetProviderNames();
+                object result = this.channel.AS_GetProviderNames();
                 return result;
             }
             catch (TimeoutException ex)
@@ -277,7 +277,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -286,7 +286,7 @@ namespace KBiMaefeBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -305,7 +305,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -314,7 +314,7 @@ namespace KBiMaefeBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -337,7 +337,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                this.channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -381,7 +381,7 @@ namespace KBiMaefeBD
                 // rethrown as a COMException.
                 object[] pobjData = (object[])p_data_in;
                 object[] pobjDataOut;
-                int nResp = this.com.ProgramLogin(pobjData, out pobjDataOut, out p_txtError);
+                int nResp = this.channel.ProgramLogin(pobjData, out pobjDataOut, out p_txtError);
                 p_data_out = pobjDataOut;
                 return nResp;
             }
@@ -426,7 +426,7 @@ namespace KBiMaefeBD
             try
             {
                 object[] pobjDataout;
-                int nResp = this.com.Generic(pobjData, out pobjDataout);
+                int nResp = this.channel.Generic(pobjData, out pobjDataout);
                 pDataOUT = pobjDataout;
                 return nResp;
 
@@ -453,7 +453,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                return this.com.BuscarFechaServidor();
+                return this.channel.BuscarFechaServidor();
 
             }
             catch (FaultException ex)
@@ -478,7 +478,7 @@ namespace KBiMaefeBD
         {
             try
             {
-                this.com.ActualizarSalidas(pStCodProg);
+                this.channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException ex)
             {
@@ -504,7 +504,7 @@ namespace KBiMaefeBD
             {
                 object[] pData = (object[])pArrPrograma;
                 object[] pDataOut;
-                 this.com.BuscarPathProgramaArreglo(pData,pStParams ,pStTipUsua ,pStCodUsua ,out pDataOut);
+                 this.channel.BuscarPathProgramaArreglo(pData,pStParams ,pStTipUsua ,pStCodUsua ,out pDataOut);
                 pDataOUT = pDataOut;
                 return;
 
@@ -532,7 +532,7 @@ namespace KBiMaefeBD
             try
             {
                 object[] pData = (object[])pDataIN;
-                int nResp = this.com.GenerarRMT(pData);
+                int nResp = this.channel.GenerarRMT(pData);
 
                 return nResp;
 
@@ -560,7 +560,7 @@ namespace KBiMaefeBD
             try
             {
                 object[] pData = (object[])pDataIN;
-                this.com.AsignaEmpresa(pData);
+                this.channel.AsignaEmpresa(pData);
 
                 return ;
 
@@ -594,7 +594,7 @@ namespace KBiMaefeBD
             try
             {
                 pData = (object[])pDataIN;
-                nResp = this.com.EjecutarSQL(pData, out pDataOutArr, out pStError);
+                nResp = this.channel.EjecutarSQL(pData, out pDataOutArr, out pStError);
                 pDataOUT = pDataOutArr;
                 return nResp;
 
@@ -625,7 +625,7 @@ namespace KBiMaefeBD
             {
                 object[] pData = (object[])pDataIn;
                 object[] pDataOut1;
-                int nResp = this.com.EnviarCorreo(pData, out pDataOut1, out pStError);
+                int nResp = this.channel.EnviarCorreo(pData, out pDataOut1, out pStError);
                 pDataOut = pDataOut1;
                 return nResp;
 
