@@ -31,7 +31,7 @@ namespace KBiMaefeBD
         /// Endpoint arguments remembered by Set_Appserver so a reconnect rebuilds the channel with
         /// the same values.
         /// </summary>
-        string g_valueA, g_valueB;
+        string g_baseAddress, g_servicePath;
         public KBiMaefe()
         {
         }
@@ -47,7 +47,7 @@ namespace KBiMaefeBD
             // A faulted WCF channel cannot be reused, so it is aborted and a new one is created
             // before logging in again.
             ((IClientChannel)this.channel).Abort();
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_baseAddress, g_servicePath);
             // If ProgramLogin was never called, g_data_in is null and the login goes out with a
             // null array.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -58,8 +58,8 @@ namespace KBiMaefeBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_baseAddress = valueA;
+            g_servicePath = valueB;
             channel = new KactusDiscovery.ServiceWrapper<KBiMaefeBD.ServiceReference.IDataBridgeService>(valueA, valueB).Channel;
         }
 
