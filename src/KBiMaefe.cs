@@ -60,7 +60,7 @@ namespace KBiMaefeBD
         {
             g_baseAddress = valueA;
             g_servicePath = valueB;
-            channel = new KactusDiscovery.ServiceWrapper<KBiMaefeBD.ServiceReference.IDataBridgeService>(valueA, valueB).Channel;
+            channel = new ServiceWrapper<IDataBridgeService>(valueA, valueB).Channel;
         }
 
         void OnChannelFaulted(Object sender, EventArgs e)
