@@ -258,8 +258,7 @@ namespace KBiMaefeBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object result = this.channel.AS_GetProviderNames();
-                return result;
+                return this.channel.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -532,9 +531,7 @@ namespace KBiMaefeBD
             try
             {
                 object[] pData = (object[])pDataIN;
-                int nResp = this.channel.GenerarRMT(pData);
-
-                return nResp;
+                return this.channel.GenerarRMT(pData);
 
             }
             catch (FaultException ex)
