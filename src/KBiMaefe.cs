@@ -153,7 +153,7 @@ namespace KBiMaefeBD
                 Params = "";
             }
             object[] pParams = null;
-            if(Params is object[] && !(Params is DBNull))
+            if(Params is object[])
             {
                 pParams = (object[])Params;
             }
